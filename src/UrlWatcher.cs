@@ -64,7 +64,7 @@ namespace UrlWatcher
 			
 			curr_sel = -1;
 			start_dir = Directory.GetCurrentDirectory();
-			data_file = start_dir + @"\urlwatcher.dat";
+			data_file = Path.Combine(start_dir, "urlwatcher.dat");
 			udata.LoadFile(data_file);
 			updateWin();
 
@@ -503,8 +503,8 @@ namespace UrlWatcher
 		static void Main() 
 		{
 			string start_dir = Directory.GetCurrentDirectory();
-			string tmp_file = start_dir + @"\~sdfjue33";
-			string run_file = start_dir + @"\urlrun.exe";
+			string tmp_file = Path.Combine(start_dir, "~sdfjue33");
+			string run_file = Path.Combine(start_dir, "urlrun.exe");
 
 			File.Delete(tmp_file);
 			Interaction.Shell(run_file, AppWinStyle.NormalFocus, true, -1);
@@ -793,8 +793,8 @@ namespace UrlWatcher
 
 		private void validDateLic()
 		{
-			string tmp_file = start_dir + @"\~sdfjue33";
-			string run_file = start_dir + @"\urlrun.exe";
+			string tmp_file = Path.Combine(start_dir, "~sdfjue33");
+			string run_file = Path.Combine(start_dir, "urlrun.exe");
 
 			File.Delete(tmp_file);
 			Interaction.Shell(run_file, AppWinStyle.NormalFocus, true, -1);
