@@ -17,6 +17,9 @@ namespace UrlWatcher.Tests
 
     public class Window : IDisposable
     {
+        /// <summary>stubs/, the start folder of the README's start</summary>
+        public static readonly string Stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs"));
+
         public readonly UrlWatcher Form;
         private readonly string prev_dir = Directory.GetCurrentDirectory();
 
