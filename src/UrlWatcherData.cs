@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Windows.Forms;
+using System.Net;
 using System.Net.Mail;
 using System.Net.Cache;
 using Microsoft.VisualBasic;
@@ -164,7 +165,7 @@ namespace UrlWatcher
             MailMessage objMsg =
                         new MailMessage(from_email, to, subject, body);
             SmtpClient client = new SmtpClient(smtp_server);
-            client.UseDefaultCredentials = true;
+            client.Credentials = CredentialCache.DefaultNetworkCredentials;
             client.Send(objMsg);
         }
 

@@ -44,6 +44,22 @@ namespace UrlWatcher.Tests
 
         public void Click(string button) { Get<Button>(button).PerformClick(); }
 
+        public void AddPage(string url, string srch, bool contains, bool any_change, bool stop_after)
+        {
+            Get<TextBox>("_url_tb").Text = url;
+            Get<TextBox>("_srch_tb").Text = srch;
+            Get<CheckBox>("_contains").Checked = contains;
+            Get<CheckBox>("_any_change").Checked = any_change;
+            Get<CheckBox>("_stop_after").Checked = stop_after;
+            Click("_add_btn");
+        }
+
+        public void AddEmail(string email)
+        {
+            Get<TextBox>("_email_tb").Text = email;
+            Click("_add_email_btn");
+        }
+
         public void Dispose()
         {
             Form.Dispose();

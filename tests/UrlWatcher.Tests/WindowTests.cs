@@ -1,6 +1,6 @@
-using System.Linq;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
@@ -9,19 +9,9 @@ namespace UrlWatcher.Tests
 {
     public class WindowTests
     {
-        private static UrlClass Page(string url, string srch, bool contains)
+        /// <summary>writes urlwatcher.dat in dir with each option away from its default</summary>
+        private static void SaveSettings(string dir)
         {
-            UrlClass uc = new UrlClass();
-            uc.url = url;
-            uc.srch_txt = srch;
-            uc.contains_srch_txt = contains;
-            return uc;
-        }
-
-        [Fact]
-        public void SaveFile_LoadFile_keep_settings_and_reset_page_state()
-        {
-            string file = Path.Combine(Window.NewDir(), "urlwatcher.dat");
             UrlWatcherData d = new UrlWatcherData();
             d.play_audio = d.beep = d.status_report = true;
             d.open_page = false;
@@ -31,62 +21,43 @@ namespace UrlWatcher.Tests
             d.interval = 42;
             d.emails.Add("a@localhost");
             d.emails.Add("b@localhost");
-            UrlClass uc = Page("http://127.0.0.1/a", "sold out", true);
-            uc.any_change = uc.stop_after_change = uc.alert = true;
-            uc.active = uc.first_run = false;
-            uc.content = "old page";
-            d.pages.Add(uc);
-            d.SaveFile(file);
+            d.pages.Add(new UrlClass { url = "http://127.0.0.1/a", srch_txt = "sold out", content = "old page", contains_srch_txt = true,
+                                       any_change = true, stop_after_change = true, alert = true, active = false, first_run = false });
+            d.SaveFile(Path.Combine(dir, "urlwatcher.dat"));
+        }
 
+        [Fact]
+        public void SaveFile_LoadFile_keep_settings_and_reset_page_state()
+        {
+            string dir = Window.NewDir();
+            SaveSettings(dir);
             UrlWatcherData r = new UrlWatcherData();
-            Assert.True(r.LoadFile(file));
+            Assert.True(r.LoadFile(Path.Combine(dir, "urlwatcher.dat")));
             Assert.Equal(new object[] { true, "alert.wav", true, "watcher@localhost", "localhost", false, 42, true },
                          new object[] { r.play_audio, r.audio_file, r.beep, r.from_email, r.smtp_server, r.open_page, r.interval, r.status_report });
-            Assert.Equal(d.emails.ToArray(), r.emails.ToArray());
+            Assert.Equal(new object[] { "a@localhost", "b@localhost" }, r.emails.ToArray());
             UrlClass p = (UrlClass)r.pages[0];
             Assert.Equal(new object[] { "http://127.0.0.1/a", "sold out", "old page", true, true, true },
                          new object[] { p.url, p.srch_txt, p.content, p.contains_srch_txt, p.any_change, p.stop_after_change });
             Assert.Equal(new[] { false, true, true }, new[] { p.alert, p.active, p.first_run });
-            Assert.False(new UrlWatcherData().LoadFile(file + ".none"));
+            Assert.False(new UrlWatcherData().LoadFile(Path.Combine(dir, "none.dat")));
         }
 
         [Fact]
         public void Window_shows_the_settings_of_its_start_folder()
         {
             string dir = Window.NewDir();
-            UrlWatcherData d = new UrlWatcherData();
-            d.beep = d.status_report = true;
-            d.open_page = false;
-            d.audio_file = "alert.wav";
-            d.from_email = "watcher@localhost";
-            d.smtp_server = "localhost";
-            d.interval = 42;
-            d.emails.Add("a@localhost");
-            d.pages.Add(Page("http://127.0.0.1/a", "x", true));
-            d.SaveFile(Path.Combine(dir, "urlwatcher.dat"));
-
+            SaveSettings(dir);
             using (Window w = new Window(dir))
             {
                 Assert.Equal(new object[] { "http://127.0.0.1/a" }, w.Get<ListBox>("_url_list").Items.Cast<object>());
-                Assert.Equal(new object[] { "a@localhost" }, w.Get<ListBox>("_email_lb").Items.Cast<object>());
-                Assert.True(w.Get<CheckBox>("_beep").Checked);
-                Assert.False(w.Get<CheckBox>("_open_page_btn").Checked);
-                Assert.False(w.Get<CheckBox>("_play_audio").Checked);
-                Assert.True(w.Get<CheckBox>("_status_report").Checked);
+                Assert.Equal(new object[] { "a@localhost", "b@localhost" }, w.Get<ListBox>("_email_lb").Items.Cast<object>());
+                Assert.Equal(new[] { true, false, true, true }, new[] { w.Get<CheckBox>("_beep").Checked, w.Get<CheckBox>("_open_page_btn").Checked,
+                             w.Get<CheckBox>("_play_audio").Checked, w.Get<CheckBox>("_status_report").Checked });
                 Assert.Equal(new[] { "alert.wav", "watcher@localhost", "localhost", "42" },
                              new[] { w.Get<TextBox>("_audio_tb").Text, w.Get<TextBox>("_from_email").Text,
                                      w.Get<TextBox>("_smtp_server").Text, w.Get<TextBox>("_interval_tb").Text });
             }
-        }
-
-        private static void AddPage(Window w, string url, string srch, bool contains, bool any_change, bool stop_after)
-        {
-            w.Get<TextBox>("_url_tb").Text = url;
-            w.Get<TextBox>("_srch_tb").Text = srch;
-            w.Get<CheckBox>("_contains").Checked = contains;
-            w.Get<CheckBox>("_any_change").Checked = any_change;
-            w.Get<CheckBox>("_stop_after").Checked = stop_after;
-            w.Click("_add_btn");
         }
 
         [Fact]
@@ -94,7 +65,7 @@ namespace UrlWatcher.Tests
         {
             using (Window w = new Window(Window.NewDir()))
             {
-                AddPage(w, "http://127.0.0.1/a", "in stock", true, false, true);
+                w.AddPage("http://127.0.0.1/a", "in stock", true, false, true);
                 UrlClass p = (UrlClass)w.Data.pages[0];
                 Assert.Equal(new object[] { "http://127.0.0.1/a", "in stock", true, false, true },
                              new object[] { p.url, p.srch_txt, p.contains_srch_txt, p.any_change, p.stop_after_change });
@@ -112,8 +83,8 @@ namespace UrlWatcher.Tests
         {
             using (Window w = new Window(Window.NewDir()))
             {
-                AddPage(w, "http://127.0.0.1/a", "first", true, false, false);
-                AddPage(w, "http://127.0.0.1/b", "second", false, true, true);
+                w.AddPage("http://127.0.0.1/a", "first", true, false, false);
+                w.AddPage("http://127.0.0.1/b", "second", false, true, true);
                 UrlClass a = (UrlClass)w.Data.pages[0], b = (UrlClass)w.Data.pages[1];
 
                 w.Get<ListBox>("_url_list").SelectedIndex = 0;
@@ -140,10 +111,7 @@ namespace UrlWatcher.Tests
             using (Window w = new Window(Window.NewDir()))
             {
                 foreach (string email in new[] { "a@localhost", "b@localhost", "" })
-                {
-                    w.Get<TextBox>("_email_tb").Text = email;
-                    w.Click("_add_email_btn");
-                }
+                    w.AddEmail(email);
                 Assert.Equal("ERROR: You must enter the email address before adding", w.Get<TextBox>("_msg_box").Text);
 
                 w.Get<ListBox>("_email_lb").SetSelected(0, true);
@@ -185,9 +153,8 @@ namespace UrlWatcher.Tests
             string dir = Window.NewDir();
             using (Window w = new Window(dir))
             {
-                AddPage(w, "http://127.0.0.1/a", "x", true, false, false);
-                w.Get<TextBox>("_email_tb").Text = "a@localhost";
-                w.Click("_add_email_btn");
+                w.AddPage("http://127.0.0.1/a", "x", true, false, false);
+                w.AddEmail("a@localhost");
                 w.Click("_close_btn");
                 Assert.True(w.Form.IsDisposed);
             }
