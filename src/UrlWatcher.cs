@@ -270,6 +270,7 @@ namespace UrlWatcher
 			this._audio_tb.Name = "_audio_tb";
 			this._audio_tb.Size = new System.Drawing.Size(272, 20);
 			this._audio_tb.TabIndex = 8;
+			this._audio_tb.TextChanged += new System.EventHandler(this._audio_tb_TextChanged);
 			// 
 			// _choose_audio_btn
 			// 
@@ -577,6 +578,7 @@ namespace UrlWatcher
 			
 			if (cnt < _url_list.Items.Count)
 			{
+				curr_sel = -1;
 				udata.pages.RemoveAt(cnt);
 				_url_list.Items.RemoveAt(cnt);
 				_url_list.Update();
@@ -631,18 +633,15 @@ namespace UrlWatcher
 				return;
 
 			int cnt;
-			for (cnt=0; cnt < _email_lb.Items.Count; cnt++)
+			for (cnt=_email_lb.Items.Count-1; cnt >= 0; cnt--)
 			{
 				if (_email_lb.GetSelected(cnt))
-					break;
+				{
+					udata.emails.RemoveAt(cnt);
+					_email_lb.Items.RemoveAt(cnt);
+				}
 			}
-			
-			if (cnt < _email_lb.Items.Count)
-			{
-				udata.emails.RemoveAt(cnt);
-				_email_lb.Items.RemoveAt(cnt);
-				_email_lb.Update();
-			}
+			_email_lb.Update();
 		}
 
 		private void _start_btn_Click(object sender, System.EventArgs e)
@@ -651,7 +650,10 @@ namespace UrlWatcher
 
 			_msg_box.Text = "Running";
 			_msg_box.Update();
+			if (thrd != null)
+				thrd.Abort();
 			thrd = new Thread(new ThreadStart(udata.checkUrls));
+			thrd.IsBackground = true;
 			thrd.Start();
 		}
 
@@ -716,6 +718,11 @@ namespace UrlWatcher
 		private void _smtp_server_TextChanged(object sender, System.EventArgs e)
 		{
 			udata.smtp_server = _smtp_server.Text;
+		}
+
+		private void _audio_tb_TextChanged(object sender, System.EventArgs e)
+		{
+			udata.audio_file = _audio_tb.Text;
 		}
 
 		private void openFileDialog1_FileOk(object sender, System.ComponentModel.CancelEventArgs e)

@@ -162,11 +162,13 @@ namespace UrlWatcher
 
         private void sendEmail(String to, String subject, String body)
         {
-            MailMessage objMsg =
-                        new MailMessage(from_email, to, subject, body);
-            SmtpClient client = new SmtpClient(smtp_server);
-            client.Credentials = CredentialCache.DefaultNetworkCredentials;
-            client.Send(objMsg);
+            using (MailMessage objMsg =
+                        new MailMessage(from_email, to, subject, body))
+            using (SmtpClient client = new SmtpClient(smtp_server))
+            {
+                client.Credentials = CredentialCache.DefaultNetworkCredentials;
+                client.Send(objMsg);
+            }
         }
 
 

@@ -58,6 +58,22 @@ namespace UrlWatcher.Tests
             }
         }
 
+        [Fact]
+        public void Stop_ends_the_thread_of_an_earlier_Start_and_no_thread_keeps_the_program_open()
+        {
+            using (Window w = new Window(Window.NewDir()))
+            {
+                w.Click("_start_btn");
+                Thread first = w.Get<Thread>("thrd");
+                w.Click("_start_btn");
+                // closing the window from its title bar stops no thread: it must not hold the program open
+                Assert.True(w.Get<Thread>("thrd").IsBackground);
+                w.Click("_stop_btn");
+                Assert.True(first.Join(10000));
+                Assert.True(w.Get<Thread>("thrd").Join(10000));
+            }
+        }
+
         [DllImport("libc")] private static extern int dup(int fd);
         [DllImport("libc")] private static extern int dup2(int fd, int fd2);
 

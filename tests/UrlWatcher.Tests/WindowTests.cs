@@ -102,6 +102,11 @@ namespace UrlWatcher.Tests
                 w.Click("_del_btn");
                 Assert.Equal(new object[] { b }, w.Data.pages.ToArray());
                 Assert.Equal(new object[] { "http://127.0.0.1/b" }, w.Get<ListBox>("_url_list").Items.Cast<object>());
+
+                // with no page selected, edits go to no page
+                w.Get<TextBox>("_srch_tb").Text = "after del";
+                w.Get<CheckBox>("_contains").Checked = true;
+                Assert.Equal(new object[] { "second", false }, new object[] { b.srch_txt, b.contains_srch_txt });
             }
         }
 
