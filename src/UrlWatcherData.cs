@@ -115,35 +115,35 @@ namespace UrlWatcher
                                           FileAccess.Read);
 
             String s;
-            BinaryReader w = new BinaryReader(f);
+            BinaryReader r = new BinaryReader(f);
 
-            int vers = w.ReadInt32();
+            int vers = r.ReadInt32();
 
-            play_audio = w.ReadBoolean();
-            audio_file = w.ReadString();
-            beep = w.ReadBoolean();
-            from_email = w.ReadString();
-            smtp_server = w.ReadString();
-            open_page = w.ReadBoolean();
-            interval = w.ReadInt32();
-            status_report = w.ReadBoolean();
+            play_audio = r.ReadBoolean();
+            audio_file = r.ReadString();
+            beep = r.ReadBoolean();
+            from_email = r.ReadString();
+            smtp_server = r.ReadString();
+            open_page = r.ReadBoolean();
+            interval = r.ReadInt32();
+            status_report = r.ReadBoolean();
 
-            int size = w.ReadInt32();
+            int size = r.ReadInt32();
             for (int i = 0; i < size; i++)
             {
-                s = w.ReadString();
+                s = r.ReadString();
                 emails.Add((Object)s);
             }
 
-            size = w.ReadInt32();
+            size = r.ReadInt32();
             for (int i = 0; i < size; i++)
             {
                 UrlClass c = new UrlClass();
-                c.Read(w);
+                c.Read(r);
                 pages.Add((Object)c);
             }
 
-            w.Close();
+            r.Close();
             f.Close();
 
             return true;
