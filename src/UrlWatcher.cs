@@ -680,8 +680,7 @@ namespace UrlWatcher
 			_email_lb.Items.Clear();
 			for (int cnt=0; cnt < udata.emails.Count; cnt++)
 			{
-				string tmp = (string)udata.emails[cnt];
-				_email_lb.Items.Add(tmp);
+				_email_lb.Items.Add(udata.emails[cnt]);
 			}
 			_email_lb.Update();
 			_beep.Checked = udata.beep;

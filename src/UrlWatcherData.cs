@@ -132,7 +132,7 @@ namespace UrlWatcher
             for (int i = 0; i < size; i++)
             {
                 s = r.ReadString();
-                emails.Add((Object)s);
+                emails.Add(s);
             }
 
             size = r.ReadInt32();
@@ -140,7 +140,7 @@ namespace UrlWatcher
             {
                 UrlClass c = new UrlClass();
                 c.Read(r);
-                pages.Add((Object)c);
+                pages.Add(c);
             }
 
             r.Close();
