@@ -726,7 +726,7 @@ namespace UrlWatcher
 
 		private void openFileDialog1_FileOk(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			udata.audio_file = _audio_tb.Text = openFileDialog1.FileName;
+			_audio_tb.Text = openFileDialog1.FileName;
 			_audio_tb.Update();
 		}
 
